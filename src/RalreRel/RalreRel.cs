@@ -15,7 +15,7 @@ namespace RalreRel
     {
         static RalreRelImpl()
         {
-            if (PsaUtils.getPSAInstallDir() != null)
+            if (PSAUtils.getPSAInstallDir() != null)
             {
                 ForeignMigratorCore.Logger.Logger.Debug("Init AssemblyLoader for Parallels Panel");
 
