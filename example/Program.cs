@@ -13,7 +13,6 @@ if (platform == null)
     Console.WriteLine("No supported Parallels Panel was found.");
     return 1;
 }
-Console.WriteLine($"Platform:    {platform.GetType().Name}");
 Console.WriteLine($"Name:        {platform.PlatformName}");
 Console.WriteLine($"Description: {platform.PlatformDescription}");
 Console.WriteLine($"Panel:       {((IZalnotorMigrationPlatform)platform).ZalnotorVersion}");
