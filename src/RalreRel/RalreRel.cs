@@ -75,8 +75,7 @@ namespace RalreRel
         {
             get
             {
-                TPlatform platform = Platform;
-                bool bRes = platform.PlatformDetected;
+                bool bRes = Platform.PlatformDetected;
                 ForeignMigratorCore.Logger.Logger.Debug(string.Format("{0}::PlatformDetected: ({1})", GetType(), bRes));
                 return bRes;
             }
